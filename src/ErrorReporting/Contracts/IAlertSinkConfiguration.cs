@@ -1,0 +1,6 @@
+namespace Torvovex.SharedKernel.ErrorReporting.AlertSink
+{
+    public interface IAlertSinkConfiguration
+    {
+    }
+}

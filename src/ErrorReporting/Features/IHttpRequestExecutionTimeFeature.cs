@@ -1,0 +1,9 @@
+using System;
+
+namespace Torvovex.SharedKernel.ErrorReporting.Features
+{
+    public interface IHttpRequestExecutionTimeFeature
+    {
+        TimeSpan GetElapsed();
+    }
+}

@@ -1,0 +1,7 @@
+namespace Torvovex.SharedKernel.ErrorReporting.AlertSink.AwsSns
+{
+    public interface IAwsSnsSerializer
+    {
+        string Serialize<T>(T obj);
+    }
+}
