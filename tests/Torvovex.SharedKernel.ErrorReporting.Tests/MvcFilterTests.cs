@@ -7,6 +7,7 @@ using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.TestHost;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Hosting;
 using Torvovex.SharedKernel.ActionFilters;
 using Torvovex.SharedKernel.ErrorReporting.Filters;
 
@@ -34,7 +35,7 @@ public class FaresController : ControllerBase
 
 public class MvcFilterTests
 {
-    private static Task<(Microsoft.Extensions.Hosting.IHost Host, RecordingSink Sink)> StartAsync(
+    private static Task<(IHost Host, RecordingSink Sink)> StartAsync(
         Action<MvcOptions> mvc, Action<IServiceCollection> services) =>
         TestHosts.StartAsync(
             s =>
