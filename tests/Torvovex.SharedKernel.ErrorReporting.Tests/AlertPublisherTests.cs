@@ -4,6 +4,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.Extensions.DependencyInjection;
 using Torvovex.SharedKernel.ErrorReporting.AlertSink;
+using Torvovex.SharedKernel.ErrorReporting.ContextEnricher;
 
 namespace Torvovex.SharedKernel.ErrorReporting.Tests;
 
@@ -15,12 +16,23 @@ public class AlertPublisherTests
             throw new InvalidOperationException("Sink is down");
     }
 
+    private class FailingEnricher : IAlertContextEnricher
+    {
+        public IEnumerable<AlertContextItem> EnrichContext(Alert alert)
+        {
+            yield return new AlertContextItem("Partial", true);
+            throw new InvalidOperationException("Enricher is down");
+        }
+    }
+
     [Fact]
-    public async Task RaisedAlertsReachTheSinksPastAFailingOne()
+    public async Task RaisedAlertsReachTheSinksPastAFailingSinkAndEnricher()
     {
         var (host, sink) = await TestHosts.StartAsync(_ => { }, _ => { });
         using var _ = host;
-        host.Services.GetRequiredService<AlertPublisherOptions>().Sinks.Insert(0, new FailingSink());
+        var options = host.Services.GetRequiredService<AlertPublisherOptions>();
+        options.Sinks.Insert(0, new FailingSink());
+        options.ContextEnrichers.Insert(0, typeof(FailingEnricher));
         var publisher = host.Services.GetRequiredService<IAlertPublisherService>();
         var exception = new InvalidOperationException("Payment gateway down");
 

@@ -122,7 +122,7 @@ public class AlertPublisherService : IAlertPublisherService
         if (enricher == null) return Array.Empty<AlertContextItem>();
         try
         {
-            return enricher.EnrichContext(alert);
+            return enricher.EnrichContext(alert).ToList();
         }
         catch (Exception e)
         {
