@@ -25,7 +25,7 @@ public class AlertPublisherOptionsBuilder
     public AlertPublisherOptionsBuilder AddAwsSnsSink(AwsSnsAlertSinkConfiguration sinkConfig)
     {
         if (sinkConfig == null) return this;
-        var env = sinkConfig with
+        var config = sinkConfig with
         {
             TopicArns = sinkConfig.TopicArns != null
                 ? new(sinkConfig.TopicArns)
@@ -33,8 +33,8 @@ public class AlertPublisherOptionsBuilder
             Serializer = sinkConfig.Serializer ?? new AwsSnsSerializer(),
             SubjectExtractor = sinkConfig.SubjectExtractor ?? new AwsSnsAlertSubjectExtractor()
         };
-        new AwsSnsAlertSinkConfigurationValidator().ValidateAndThrow(env);
-        _options.Sinks.Add(new AwsSnsAlertSink(env));
+        new AwsSnsAlertSinkConfigurationValidator().ValidateAndThrow(config);
+        _options.Sinks.Add(new AwsSnsAlertSink(config));
         return this;
     }
 

@@ -6,22 +6,22 @@ namespace Torvovex.SharedKernel.ErrorReporting;
 
 public class AlertsQueue
 {
-    private readonly Channel<Alert> _anotherQueue;
+    private readonly Channel<Alert> _channel;
 
     public AlertsQueue(AlertPublisherOptions options)
     {
-        _anotherQueue = Channel.CreateBounded<Alert>(options.PublishingQueueSize);
+        _channel = Channel.CreateBounded<Alert>(options.PublishingQueueSize);
     }
 
-    public int Size => _anotherQueue.Reader.Count;
+    public int Size => _channel.Reader.Count;
 
     public bool Enqueue(Alert alert)
     {
-        return _anotherQueue.Writer.TryWrite(alert);
+        return _channel.Writer.TryWrite(alert);
     }
 
     public ValueTask<Alert> Dequeue(CancellationToken ct)
     {
-        return _anotherQueue.Reader.ReadAsync(ct);
+        return _channel.Reader.ReadAsync(ct);
     }
 }
