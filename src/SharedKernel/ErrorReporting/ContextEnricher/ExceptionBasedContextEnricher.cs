@@ -25,7 +25,7 @@ public class ExceptionBasedContextEnricher : IAlertContextEnricher
     private object BuildInnerExceptionContext(Exception ex)
     {
         var current = ex?.InnerException;
-        var innerExceptions = new System.Collections.Generic.List<object>();
+        var innerExceptions = new List<object>();
 
         for (var i = 0; i < 5; i++)
         {

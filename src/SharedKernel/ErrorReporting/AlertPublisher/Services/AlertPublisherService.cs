@@ -96,8 +96,7 @@ public class AlertPublisherService : IAlertPublisherService
         IReadOnlyDictionary<string, object>? additionalContext)
     {
         var ctx = DeriveEnricherContext(alert, new Dictionary<string, object>());
-        var mergedCtx = MergeDict(ctx, additionalContext);
-        return mergedCtx;
+        return MergeDict(ctx, additionalContext);
     }
 
     private Dictionary<string, object> DeriveEnricherContext(Alert alert,
